@@ -319,6 +319,8 @@ namespace EVSATO
                 bool.TryParse(node.GetValue("isExpanding"), out isExpanding);
             if (node.HasValue("currentRadius"))
                 float.TryParse(node.GetValue("currentRadius"), out currentRadius);
+            // The speed is not saved, so a restored expansion goes on at the starting speed.
+            currentSpeed = initialSpeed;
                 
             Debug.Log("[SkinToggler] Loaded - passCount = " + passCount);
         }
