@@ -66,6 +66,16 @@ namespace EVSATO.Tests
                 Assert.Equal(frames < 40, host.Nova.activeSelf);
             }
             Assert.Equal("False", Saved(host, "isExpanding"));
+
+            // Without Nova(Clone) under Kor the skin still counts, and the triggering pass does not throw.
+            host = new Host();
+            host.Nova.transform.parent = null;
+            host.LoadScene(GameScenes.FLIGHT);
+            for (int i = 0; i < 20; i++)
+            {
+                host.Frame();
+            }
+            Assert.Equal("0", Saved(host, "passCount"));
         }
 
         [Fact]
@@ -96,6 +106,13 @@ namespace EVSATO.Tests
             Assert.Equal("0", Saved(host, "passCount"));
             Assert.Equal("False", Saved(host, "isExpanding"));
             Assert.Equal(0f, float.Parse(Saved(host, "currentRadius")));
+
+            // A game saved while the nova grows and loaded afresh shows the nova again.
+            host = new Host();
+            host.Node.SetValue("isExpanding", "True", true);
+            host.LoadScene(GameScenes.FLIGHT);
+            host.Frame();
+            Assert.True(host.Nova.activeSelf);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace EVSATO
         private float currentSpeed;
         private float initialSpeed = 2f;
         private int passCount = 0;  // ĐẾM Ở ĐÂY
+        private bool passCountLoaded = false;
         private ParticleSystemRenderer renderer = null; 
         private List<Material> particleMaterials;
         
@@ -70,25 +71,31 @@ namespace EVSATO
                     Debug.LogError("[SkinToggler] Kor not found in ScaledSpace!");
                 }
 
-                foreach (Transform child in nova.transform)
+                if (nova != null)
                 {
-                    renderer = child.gameObject.GetComponent<ParticleSystemRenderer>();
-                    if (renderer == null)
+                    foreach (Transform child in nova.transform)
                     {
-                        Debug.LogError("[YourMod] massive errrrrror");
+                        renderer = child.gameObject.GetComponent<ParticleSystemRenderer>();
+                        if (renderer == null)
+                        {
+                            Debug.LogError("[YourMod] massive errrrrror");
+                            continue;
+                        }
+                        particleMaterials.Add(renderer.material);
                     }
-                    particleMaterials.Add(renderer.material);
-                }
 
-                Debug.LogError(" a nova scale: " + nova.transform.localScale.x);
-                Debug.LogError(" a nova child scale: " + nova.transform.GetChild(0).transform.localScale.x);
-                // The scale is set back to 1 so the nova starts small until SetNovaRadius scales
-                // it.
-                nova.transform.localScale = new Vector3(1f, 1f, 1f);
+                    Debug.LogError(" a nova scale: " + nova.transform.localScale.x);
+                    Debug.LogError(" a nova child scale: " + nova.transform.GetChild(0).transform.localScale.x);
+                    // The scale is set back to 1 so the nova starts small until SetNovaRadius scales
+                    // it.
+                    nova.transform.localScale = new Vector3(1f, 1f, 1f);
+                    // A nova restored mid-expansion from a save is shown again.
+                    if (isExpanding) nova.SetActive(true);
+                }
             }
-            // A count of zero becomes 4 here, so the next counted approach reaches 5 and meets the
-            // trigger count.
-            if (passCount == 0) passCount = 4;
+            // A new game's count of zero becomes 4 here, so its first counted approach reaches 5 and
+            // meets the trigger count. A count loaded from a save is kept.
+            if (passCount == 0 && !passCountLoaded) passCount = 4;
         }
         void LateUpdate()
         {
@@ -162,7 +169,7 @@ namespace EVSATO
                 }
             }
             // EXPAND NOVA
-            if (isExpanding)
+            if (isExpanding && nova != null)
             {
                 Debug.LogError("[SkinToggler] TimeWarp.deltaTime: " + TimeWarp.deltaTime);
                 // Growth uses warped time, so the nova expands faster under time warp.
@@ -267,6 +274,7 @@ namespace EVSATO
         }
         public void TriggerNova()
         {
+            if (nova == null) return;
             nova.SetActive(true);
             // The fade restarts from full brightness on every trigger, even if the nova was
             // already expanding.
@@ -314,7 +322,7 @@ namespace EVSATO
         {
             // If a stored value does not parse, TryParse leaves 0 or false in the field.
             if (node.HasValue("passCount"))
-                int.TryParse(node.GetValue("passCount"), out passCount);
+                passCountLoaded = int.TryParse(node.GetValue("passCount"), out passCount);
             if (node.HasValue("isExpanding"))
                 bool.TryParse(node.GetValue("isExpanding"), out isExpanding);
             if (node.HasValue("currentRadius"))
