@@ -37,24 +37,21 @@ namespace EVSATO
 
         void LateUpdate()
         {
-            bool val = HighLogic.LoadedScene == GameScenes.FLIGHT || HighLogic.LoadedScene == GameScenes.TRACKSTATION;
-            if (!val)
+            if (HighLogic.LoadedScene != GameScenes.FLIGHT && HighLogic.LoadedScene != GameScenes.TRACKSTATION)
             {
                 return;
             }
             Debug.Log("[MatterStreamToggler] Running in scene: " + HighLogic.LoadedScene);
 
             // Ensure bodies are found
-            val = korona == null || kor == null;
             // Bodies may not exist yet at the main menu, so lookup is retried each frame and the
             // frame is skipped until both resolve.
-            if (val)
+            if (korona == null || kor == null)
             {
                 korona = FlightGlobals.GetBodyByName("Korona");
                 kor = FlightGlobals.GetBodyByName("Kor");
 
-                val = korona == null || kor == null;
-                if (val)
+                if (korona == null || kor == null)
                 {
                     Debug.LogWarning("[MatterStreamToggler] Bodies still not found; skipping frame.");
                     return;
@@ -71,23 +68,20 @@ namespace EVSATO
             Debug.Log("[MatterStreamToggler] Distance: " + distance + "m");
 
             // Find the stream if not already found
-            val = stream == null;
             // The search repeats every frame until the stream is found, and the reference is then
             // kept. If the object is destroyed, Unity's null check makes it search again.
-            if (val)
+            if (stream == null)
             {
                 // Find Kor in ScaledSpace to get its transform
-                Transform korT = ((ScaledSpace.Instance != null) ? ScaledSpace.Instance.transform.Find("Kor") : null);
-                val = korT != null;
-                if (val)
+                Transform korT = ScaledSpace.Instance != null ? ScaledSpace.Instance.transform.Find("Kor") : null;
+                if (korT != null)
                 {
                     Debug.Log("[MatterStreamToggler] Kor found in ScaledSpace. Searching for stream...");
 
                     // Recursively find MatterStream(Clone) under Kor
                     Transform streamT = FindRecursive(korT, "MatterStream(Clone)");
 
-                    val = streamT != null;
-                    if (val)
+                    if (streamT != null)
                     {
                         stream = streamT.gameObject;
                         Debug.Log("[MatterStreamToggler] Found MatterStream at path: " + GetHierarchyPath(streamT));
@@ -110,28 +104,25 @@ namespace EVSATO
             }
 
             // Toggle if close
-            val = stream != null;
-            if (val)
+            if (stream != null)
             {
                 bool isClose = distance < CloseThreshold;
                 // SetActive runs only when the state differs, so the toggle log fires once per
                 // change instead of every frame.
-                val = stream.activeSelf != isClose;
-                if (val)
+                if (stream.activeSelf != isClose)
                 {
                     stream.SetActive(isClose);
                     Debug.Log("[MatterStreamToggler] Stream toggled: " + (isClose ? "Visible" : "Hidden"));
                 }
 
                 // Orient towards Korona
-                val = isClose;
-                if (val)
+                if (isClose)
                 {
                     // The vector runs from Kor to Korona, so the stream's forward axis points at
                     // the companion. Orientation is set only while shown, and a hidden stream
                     // keeps its last rotation.
                     Vector3d direction = korona.position - kor.position;
-                    stream.transform.rotation = Quaternion.LookRotation((Vector3)direction.normalized);
+                    stream.transform.rotation = Quaternion.LookRotation(direction.normalized);
                     Debug.Log("[MatterStreamToggler] Stream oriented towards Korona.");
                 }
             }
@@ -142,8 +133,7 @@ namespace EVSATO
         {
             // Depth-first, so the first match in child order wins, including the start transform
             // itself.
-            bool val = parent.name == name;
-            if (val)
+            if (parent.name == name)
             {
                 return parent;
             }
@@ -151,8 +141,7 @@ namespace EVSATO
             foreach (Transform child in parent)
             {
                 Transform found = FindRecursive(child, name);
-                val = found != null;
-                if (val)
+                if (found != null)
                 {
                     return found;
                 }
