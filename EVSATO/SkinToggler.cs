@@ -103,16 +103,15 @@ namespace EVSATO
             if (korona != null && kor != null)
             {
                 // UNIVERSAL TIME - Tính khoảng cách
-                double UT = Planetarium.GetUniversalTime();
                 double distance = Vector3d.Distance(korona.position, kor.position);
 
                 // TÌM SKIN CELESTIAL BODY CLONE
                 if (skin == null)
                 {
-                    Transform korTransform = ScaledSpace.Instance != null ? ScaledSpace.Instance.transform.Find("Korona") : null;
-                    if (korTransform != null)
+                    Transform koronaTransform = ScaledSpace.Instance != null ? ScaledSpace.Instance.transform.Find("Korona") : null;
+                    if (koronaTransform != null)
                     {
-                        Transform skinTransform = FindRecursive(korTransform, "koronasurface(Clone)");
+                        Transform skinTransform = FindRecursive(koronaTransform, "koronasurface(Clone)");
                         if (skinTransform != null)
                         {
                             skin = skinTransform.gameObject;
